@@ -88,7 +88,7 @@ public class OutLog : MonoBehaviour
 	private float winHeight;
 
 	/// <summary>
-	/// The cap is checked before adding, so a list can reach 401 entries.
+	/// The cap is checked before adding, so a list keeps at most maxAmount entries.
 	/// </summary>
 	private const int maxAmount = 400;
 
@@ -193,7 +193,7 @@ public class OutLog : MonoBehaviour
 		}
 		if (Application.isPlaying)
 		{
-			if (targetList.Count > 400)
+			if (targetList.Count >= maxAmount)
 			{
 				targetList.RemoveAt(0);
 			}

@@ -217,9 +217,8 @@ public class RealtimeNetworkManager : Photon.PunBehaviour
             if(PhotonNetwork.room.CustomProperties.ContainsKey("C0"))
             {
                 Debug.Log("RealtimeNetworkManager.LooseRoomFilter");
-                // This changes only the local copy of the properties table; it is not sent with
-                // SetCustomProperties.
-                PhotonNetwork.room.CustomProperties["C0"] = 2;
+                // Sent with SetCustomProperties, so the lobby's matchmaking sees the new tier.
+                PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "C0", 2 } });
             }
         }
     }

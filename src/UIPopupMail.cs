@@ -8,8 +8,7 @@ using UnityEngine.UI;
 //每封邮件数据
 public class MailStruct {
     /// <summary>
-    /// Status values are 1 received, 2 read, 3 claimed. The viewer, however, treats status 2 as
-    /// already claimed.
+    /// Status values are 1 received, 2 read, 3 claimed.
     /// </summary>
     public int id;                         //邮件id
     public string uuid;                    //接受邮件的玩家uuid

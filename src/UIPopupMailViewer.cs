@@ -162,9 +162,9 @@ public class UIPopupMailViewer : UIPopup {
 
         //如果有附件，且附件未被领取，则按钮显示领取；否则显示删除按钮
         toDelete = false;
-        // Status 2 is treated as claimed here. ClaimRewards sets it after a successful claim,
-        // which flips the button to delete.
-        if (hasAttachment && mail.status != 2) {
+        // Status 3 is claimed. ClaimRewards sets it after a successful claim, which flips the
+        // button to delete.
+        if (hasAttachment && mail.status != 3) {
             btnContent.text = LanguageManager.Instance.GetTextValue("UI.Button.Claim");
         }
         else {
@@ -205,7 +205,7 @@ public class UIPopupMailViewer : UIPopup {
         ServerNetworkManager.Instance.ClaimSpecificMailRewards(mail.id, (string data) => {
 
             //刷新页面mail状态
-            mail.status = 2;
+            mail.status = 3;
             SetBtnStatus();
 
             //比如：Coin×20 Box×1

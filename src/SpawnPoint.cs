@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// Marks where a character may spawn on a map.
+public class SpawnPoint : MonoBehaviour
+{
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// Marks a springboard on a map.
+public class Springboard : MonoBehaviour
+{
+}
