@@ -15,6 +15,7 @@ public static class Program
         }
         using GameServer local = server == null ? new GameServer() : null;
         server = server ?? local.Start();
+        Console.WriteLine("Game server: " + server);
         WebRequestManager.apiUrl = WebRequestManager.loginUrl = server;
         Application.identifier = "com.example.citywatch";
         Application.version = "1.0";
