@@ -60,17 +60,12 @@ public static class Host
                 {
                     var child = new GameObject(f.Name);
                     child.transform.SetParent(component.transform, false);
-                    Component made = child.GetComponent(f.FieldType) ?? AddComponent(child, f.FieldType);
+                    Component made = f.FieldType.IsInstanceOfType(child.transform) ? child.transform : AddComponent(child, f.FieldType);
                     f.SetValue(component, made);
                     Fill(made);
                 }
             }
         }
-    }
-
-    private static Component GetComponent(this GameObject go, Type type)
-    {
-        return go.GetComponentsInChildren<Component>(true).FirstOrDefault(c => c.gameObject == go && type.IsInstanceOfType(c));
     }
 
     private static Component AddComponent(GameObject go, Type type)

@@ -1,5 +1,3 @@
-using LitJson;
-
 public enum PurchaseType
 {
     CASH = 1
@@ -44,15 +42,6 @@ public class OpenBoxModel
 {
     public int type;
     public string content;
-
-    public string Describe()
-    {
-        if (type == 2)
-        {
-            return SmartLocalization.LanguageManager.Instance.GetTextValue("Hero." + content);
-        }
-        return SmartLocalization.LanguageManager.Instance.GetTextValue(type == 0 ? "Economy.Coin" : "Economy.Box") + " x" + content;
-    }
 }
 
 public enum GameplayModeType
