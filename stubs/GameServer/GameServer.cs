@@ -9,6 +9,7 @@ public class GameServer : IDisposable
 	public JsonData State;
 	readonly object gate = new object();
 	readonly Dictionary<string, Order> orders = new Dictionary<string, Order>();
+	readonly HashSet<string> paid = new HashSet<string>();
 	HttpListener listener;
 	string authKey;
 	int orderCount;
@@ -17,7 +18,6 @@ public class GameServer : IDisposable
 	class Order
 	{
 		public string ProductID;
-		public bool Paid;
 		public bool Credited;
 	}
 
@@ -61,11 +61,12 @@ public class GameServer : IDisposable
 		return url;
 	}
 
+	// An order id may be marked paid before the order is issued.
 	public void MarkPaid(string orderId)
 	{
 		lock (gate)
 		{
-			orders[orderId].Paid = true;
+			paid.Add(orderId);
 		}
 	}
 
@@ -145,11 +146,12 @@ public class GameServer : IDisposable
 				return orderID;
 			case "validateAndroid":
 			case "validateiOS":
-				if (!orders.TryGetValue(Text(request, "orderID"), out Order order))
+				string paidID = Text(request, "orderID");
+				if (!orders.TryGetValue(paidID, out Order order))
 				{
 					throw new Refusal(404, "unknown order");
 				}
-				if (!order.Paid)
+				if (!paid.Contains(paidID))
 				{
 					throw new Refusal(402, "payment not confirmed");
 				}
