@@ -122,6 +122,14 @@ public static class Host
         rewards = Make<UIPopupMultiBoxesRewards>("Popup Rewards", null, false);
         levelup = Make<UIPopupLevelup>("Popup Levelup", null, false);
         viewer = Make<UIPopupMailViewer>("Popup Mail Viewer", null, false);
+        Transform coinRow = (Transform)Get(viewer, "rewardCoinsAndBoxes");
+        foreach (string icon in new[] { "Coin", "Box" })
+        {
+            Transform image = ((Image)Get(viewer, "img" + icon)).transform;
+            image.SetParent(coinRow, false);
+            ((Text)Get(viewer, "text" + icon)).transform.SetParent(image, false);
+        }
+        ((Transform)Get(viewer, "heroIconParent")).SetParent((Transform)Get(viewer, "rewardHeroes"), false);
 
         GameObject row = new GameObject("List Item Mail");
         row.AddComponent<Image>();
@@ -251,7 +259,7 @@ public static class Host
     public static string Screen()
     {
         var screen = new StringBuilder("== " + SceneManager.GetActiveScene().name + " ==\n");
-        foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.text != string.Empty))
+        foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => !string.IsNullOrEmpty(t.text)))
         {
             string path = text.name;
             for (Transform t = text.transform.parent; t != null; t = t.parent) { path = t.name + "/" + path; }
