@@ -78,7 +78,6 @@ public class Room
     internal Hashtable serverProperties;
     internal string[] lobbyProperties;
     internal List<PhotonPlayer> players = new List<PhotonPlayer>();
-    internal bool isOpen = true;
     internal TypedLobby lobby;
     public string Name;
     public byte MaxPlayers;
@@ -94,11 +93,7 @@ public class Room
         lobbyProperties = options.CustomRoomPropertiesForLobby ?? new string[0];
     }
 
-    public bool IsOpen
-    {
-        get { return isOpen; }
-        set { isOpen = value; }
-    }
+    public bool IsOpen = true;
 
     public int PlayerCount { get { return players.Count; } }
 

@@ -229,8 +229,6 @@ namespace UnityEngine
 
         public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
 
-        public int childCount { get { return children.Count; } }
-
         public Transform Find(string childName) { return children.FirstOrDefault(c => c.gameObject.name == childName); }
 
         public Transform GetChild(int index) { return children[index]; }
@@ -253,7 +251,6 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        public bool enabled = true;
     }
 
     public class MonoBehaviour : Behaviour
@@ -266,8 +263,6 @@ namespace UnityEngine
             return new Coroutine();
         }
 
-        public void StopAllCoroutines() { coroutines.Clear(); }
-
         internal override object Clone()
         {
             var c = (MonoBehaviour)MemberwiseClone();
@@ -278,9 +273,7 @@ namespace UnityEngine
 
     public class Coroutine { }
 
-    public class YieldInstruction { }
-
-    public class WaitForSeconds : YieldInstruction
+    public class WaitForSeconds
     {
         internal float until;
 

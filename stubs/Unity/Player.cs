@@ -28,12 +28,12 @@ namespace UnityEngine
             due.ForEach(Run);
             beforeUpdate?.Invoke();
             MonoBehaviour[] live = Object.FindObjectsOfType<MonoBehaviour>();
-            foreach (MonoBehaviour b in live.Where(b => b.enabled && !b.started && !b.destroyed))
+            foreach (MonoBehaviour b in live.Where(b => !b.started && !b.destroyed))
             {
                 b.started = true;
                 Call(b, "Start");
             }
-            foreach (MonoBehaviour b in live.Where(b => b.enabled && !b.destroyed)) { Call(b, "Update"); }
+            foreach (MonoBehaviour b in live.Where(b => !b.destroyed)) { Call(b, "Update"); }
             foreach ((MonoBehaviour b, IEnumerator routine) in routines)
             {
                 if (!b.destroyed && b.gameObject.activeInHierarchy && b.coroutines.Contains(routine) && !Step(b, routine))
@@ -43,7 +43,7 @@ namespace UnityEngine
             }
             DG.Tweening.DOTween.Update(FrameTime);
             GUI.drawn.Clear();
-            foreach (MonoBehaviour b in Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.enabled)) { Call(b, "OnGUI"); }
+            foreach (MonoBehaviour b in Object.FindObjectsOfType<MonoBehaviour>()) { Call(b, "OnGUI"); }
             GUI.queued.Clear();
             SceneManager.LoadPending();
         }
@@ -94,7 +94,6 @@ namespace UnityEngine
     {
         public static float time;
         public static float realtimeSinceStartup;
-        public static float deltaTime { get { return Player.FrameTime; } }
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -243,8 +242,6 @@ namespace UnityEngine
     public static class Random
     {
         private static System.Random random = new System.Random();
-
-        public static void InitState(int seed) { random = new System.Random(seed); }
 
         public static int Range(int min, int max) { return random.Next(min, max); }
     }
