@@ -259,7 +259,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            if (Player.Step(this, routine)) { coroutines.Add(routine); }
+            if (Player.Step(routine)) { coroutines.Add(routine); }
             return new Coroutine();
         }
 

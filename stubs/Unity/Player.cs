@@ -36,7 +36,7 @@ namespace UnityEngine
             foreach (MonoBehaviour b in live.Where(b => !b.destroyed)) { Call(b, "Update"); }
             foreach ((MonoBehaviour b, IEnumerator routine) in routines)
             {
-                if (!b.destroyed && b.gameObject.activeInHierarchy && b.coroutines.Contains(routine) && !Step(b, routine))
+                if (!b.destroyed && b.gameObject.activeInHierarchy && b.coroutines.Contains(routine) && !Step(routine))
                 {
                     b.coroutines.Remove(routine);
                 }
@@ -65,7 +65,7 @@ namespace UnityEngine
         }
 
         // Runs a coroutine up to its next yield; false once it has ended.
-        internal static bool Step(MonoBehaviour owner, IEnumerator routine)
+        internal static bool Step(IEnumerator routine)
         {
             if (routine.Current is WaitForSeconds wait && Time.time < wait.until) { return true; }
             bool more = false;
