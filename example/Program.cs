@@ -17,7 +17,7 @@ public static class Program
         server = server ?? local.Start();
         Console.WriteLine("Game server: " + server);
         WebRequestManager.apiUrl = WebRequestManager.loginUrl = server;
-        Application.identifier = "com.example.citywatch";
+        Application.identifier = "com.example.game";
         Application.version = "1.0";
 
         Host.Register();

@@ -9,7 +9,7 @@ public class OverlayTests : GameTest
     {
         Start();
         Assert.Contains("[GUI] Window: View Log\n", Do("gui O"));
-        Assert.Contains("[Opened] market://details?id=com.example.citywatch\n", Do("gui Test Channel URL"));
+        Assert.Contains("[Opened] market://details?id=com.example.game\n", Do("gui Test Channel URL"));
         Assert.DoesNotContain("View Log", Do("gui Close"));
     }
 
@@ -32,7 +32,7 @@ public class OverlayTests : GameTest
     [Fact]
     public void LabelWithAKeyShowsItsValue()
     {
-        Assert.Contains("Title: City Watch\n", Start());
+        Assert.Contains("Title: Lobby\n", Start());
     }
 
     [Fact]

@@ -130,7 +130,7 @@ namespace UnityEngine
         public static List<string> opened = new List<string>();
         public static bool quitting;
         public static RuntimePlatform platform = RuntimePlatform.Android;
-        public static string identifier = "com.example.citywatch";
+        public static string identifier = "com.example.game";
         public static string version = "1.0";
         public static bool isPlaying { get { return true; } }
 
