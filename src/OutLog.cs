@@ -164,6 +164,10 @@ public class OutLog : MonoBehaviour
 	/// </summary>
 	private void HandleLog(string logString, string stackTrace, LogType type)
 	{
+		if (mWriteTxt.Count >= maxAmount)
+		{
+			mWriteTxt.RemoveAt(0);
+		}
 		mWriteTxt.Add(logString);
 		Log(type, logString);
 		Log(type, stackTrace);

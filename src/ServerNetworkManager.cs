@@ -155,9 +155,12 @@ public class ServerNetworkManager : MonoBehaviour
             {
                 MailStruct mail = JsonUtility.FromJson<MailStruct>(element.ToJson());
                 mail.attachments = new List<JsonData>();
-                foreach (JsonData attachment in (IList)element["attachments"])
+                if (element.ContainsKey("attachments"))
                 {
-                    mail.attachments.Add(attachment);
+                    foreach (JsonData attachment in (IList)element["attachments"])
+                    {
+                        mail.attachments.Add(attachment);
+                    }
                 }
                 mails.Add(mail);
             }

@@ -145,7 +145,8 @@ public class UIPopupMail : UIPopup {
                     // an empty list.
                     var mail_Temp = JsonUtility.FromJson<MailStruct>(str);
                     mail_Temp.attachments = new List<JsonData>();
-                    var attachments_Temp = JsonMapper.ToObject(str)["attachments"];
+                    var json_Temp = JsonMapper.ToObject(str);
+                    var attachments_Temp = json_Temp.ContainsKey("attachments") ? json_Temp["attachments"] : null;
                     if (attachments_Temp != null && attachments_Temp.IsArray) {
                         foreach (var element in attachments_Temp) {
                             mail_Temp.attachments.Add(element as JsonData);

@@ -50,8 +50,8 @@ public class UIPopupMailViewer : UIPopup {
     }
 
     /// <summary>
-    /// mail must be set before SetBtnStatus, which reads it. attachments must not be null, because
-    /// the loop below reads its Count.
+    /// mail must be set before SetBtnStatus, which reads it. A null attachments list shows no
+    /// rewards.
     /// </summary>
     public void OpenMailViewer(MailStruct _mail) {
         mail = _mail;
@@ -83,7 +83,7 @@ public class UIPopupMailViewer : UIPopup {
         int strCoins = 0;
         int strBoxes = 0;
         List<string> listHeros = new List<string>();
-        for (int i = 0; i < _mail.attachments.Count; i++) {
+        for (int i = 0; hasAttachment && i < _mail.attachments.Count; i++) {
             IDictionary temp = _mail.attachments[i];
             if (temp.Contains("type") == false || temp.Contains("content") == false) {
                 Debug.LogError("Specific mail config error.");

@@ -79,6 +79,7 @@ public class MailTests : GameTest
     [Fact]
     public void MailWithoutAttachmentsOpenedAfterOneWithShowsNoRewards()
     {
+        server.State["mails"][2].Remove("attachments");
         Start();
         Do("mail");
         Do("mail-item 0");
@@ -89,6 +90,8 @@ public class MailTests : GameTest
         Assert.DoesNotContain("textCoin", screen);
         Assert.DoesNotContain("textBox", screen);
         Assert.DoesNotContain("Prop/Name", screen);
+        Assert.Contains("btnContent: Delete\n", screen);
+        Assert.DoesNotContain("Loading", screen);
     }
 
     [Fact]
