@@ -233,8 +233,7 @@ public class OneSDKDataUtils
 	/// </summary>
 	public string GetAppChannel()
 	{
-		string text = string.Empty;
-		text = OneSDKManager.instance.GetSdkChannel();
+		string text = OneSDKManager.instance.GetSdkChannel();
 		string customParam = OneSDKManager.instance.GetCustomParam();
 		if (string.IsNullOrEmpty(text))
 		{
@@ -252,15 +251,11 @@ public class OneSDKDataUtils
 	/// </summary>
 	public string GetAppVersion()
 	{
-		int num = 0;
-		num = 12;
-		return Application.version + "_" + num;
+		return Application.version + "_" + 12;
 	}
 
 	public string GetSKUID()
 	{
-		string text = string.Empty;
-		text = "OneSDK_V2";
-		return text;
+		return "OneSDK_V2";
 	}
 }

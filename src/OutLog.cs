@@ -130,10 +130,10 @@ public class OutLog : MonoBehaviour
 	{
 		LogNormal("====>>SetSizeRef:" + _width + " - " + _height);
 		// Every control scales from 5% of the screen height, e.g. 1080 px gives height 54.
-		height = (float)_height * 0.05f;
-		winWidth = (float)_width * 0.8f;
-		winHeight = (float)_height * 0.8f;
-		windowRect = new Rect((float)_width * 0.1f, (float)_height * 0.1f, winWidth, winHeight);
+		height = _height * 0.05f;
+		winWidth = _width * 0.8f;
+		winHeight = _height * 0.8f;
+		windowRect = new Rect(_width * 0.1f, _height * 0.1f, winWidth, winHeight);
 		styleBar.fixedHeight = height;
 		style.fontSize = (int)height;
 		contentStyle.fontSize = (int)(height * 0.5f);
@@ -253,7 +253,7 @@ public class OutLog : MonoBehaviour
 			}
 			float value = style.fontSize;
 			GUILayout.Label("Font Size:");
-			value = GUILayout.HorizontalSlider(value, 12f, 48f, GUILayout.Width((float)Screen.width * 0.2f), GUILayout.Height(height));
+			value = GUILayout.HorizontalSlider(value, 12f, 48f, GUILayout.Width(Screen.width * 0.2f), GUILayout.Height(height));
 			style.fontSize = (int)value;
 			GUILayout.FlexibleSpace();
 			GUILayout.EndHorizontal();
@@ -285,8 +285,8 @@ public class OutLog : MonoBehaviour
 			if (selectServer == 3)
 			{
 				GUILayout.BeginVertical();
-				customLoginUrl = GUILayout.TextField(customLoginUrl, GUILayout.Width((float)Screen.width * 0.2f), GUILayout.Height(height));
-				customAPIUrl = GUILayout.TextField(customAPIUrl, GUILayout.Width((float)Screen.width * 0.2f), GUILayout.Height(height));
+				customLoginUrl = GUILayout.TextField(customLoginUrl, GUILayout.Width(Screen.width * 0.2f), GUILayout.Height(height));
+				customAPIUrl = GUILayout.TextField(customAPIUrl, GUILayout.Width(Screen.width * 0.2f), GUILayout.Height(height));
 				GUILayout.EndVertical();
 			}
 			GUILayout.Space(height);
@@ -318,11 +318,11 @@ public class OutLog : MonoBehaviour
 				GUILayout.Space(height);
 				GUILayout.BeginHorizontal();
 				GUILayout.Label("Photon Server Address:");
-				PhotonNetwork.PhotonServerSettings.ServerAddress = GUILayout.TextField(PhotonNetwork.PhotonServerSettings.ServerAddress, GUILayout.Width((float)Screen.width * 0.2f));
+				PhotonNetwork.PhotonServerSettings.ServerAddress = GUILayout.TextField(PhotonNetwork.PhotonServerSettings.ServerAddress, GUILayout.Width(Screen.width * 0.2f));
 				GUILayout.Space(height);
 				GUILayout.Label("Photon Server Port:");
 				int port;
-				if (int.TryParse(GUILayout.TextField(PhotonNetwork.PhotonServerSettings.ServerPort.ToString(), GUILayout.Width((float)Screen.width * 0.2f)), out port))
+				if (int.TryParse(GUILayout.TextField(PhotonNetwork.PhotonServerSettings.ServerPort.ToString(), GUILayout.Width(Screen.width * 0.2f)), out port))
 				{
 					PhotonNetwork.PhotonServerSettings.ServerPort = port;
 				}

@@ -23,7 +23,7 @@ public class PingFPS : MonoBehaviour
 
 	private void Start()
 	{
-		m_FpsNextPeriod = Time.realtimeSinceStartup + 0.5f;
+		m_FpsNextPeriod = Time.realtimeSinceStartup + fpsMeasurePeriod;
 		m_Text = GetComponent<Text>();
 		pingLocalization = LanguageManager.Instance.GetTextValue("UI.Ingame.pingnum");
 	}
@@ -34,11 +34,11 @@ public class PingFPS : MonoBehaviour
 		if (Time.realtimeSinceStartup > m_FpsNextPeriod)
 		{
 			// Frames counted in one 0.5 s period are doubled, e.g. 30 frames gives 60 fps.
-			m_CurrentFps = (int)((float)m_FpsAccumulator / 0.5f);
+			m_CurrentFps = (int)(m_FpsAccumulator / fpsMeasurePeriod);
 			m_FpsAccumulator = 0;
 			// Adding to the previous deadline instead of the current time keeps the periods from
 			// drifting.
-			m_FpsNextPeriod += 0.5f;
+			m_FpsNextPeriod += fpsMeasurePeriod;
 			m_Text.color = GetPingColor(PhotonNetwork.GetPing());
 			m_Text.text = string.Format(pingLocalization, PhotonNetwork.GetPing());
 		}

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using LitJson;
 using UnityEngine;
@@ -151,13 +150,13 @@ public class ServerNetworkManager : MonoBehaviour
         WebRequestManager.Instance.Post("mails", new JsonData(), (string text) =>
         {
             mails = new List<MailStruct>();
-            foreach (JsonData element in (IList)JsonMapper.ToObject(text))
+            foreach (JsonData element in JsonMapper.ToObject(text))
             {
                 MailStruct mail = JsonUtility.FromJson<MailStruct>(element.ToJson());
                 mail.attachments = new List<JsonData>();
                 if (element.ContainsKey("attachments"))
                 {
-                    foreach (JsonData attachment in (IList)element["attachments"])
+                    foreach (JsonData attachment in element["attachments"])
                     {
                         mail.attachments.Add(attachment);
                     }

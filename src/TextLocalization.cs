@@ -14,7 +14,7 @@ public class TextLocalization : MonoBehaviour
 	private void Start()
 	{
 		text = GetComponent<Text>();
-		if (!string.IsNullOrEmpty(key) && !(text == null))
+		if (!string.IsNullOrEmpty(key) && text != null)
 		{
 			text.text = LanguageManager.Instance.GetTextValue(key);
 		}
